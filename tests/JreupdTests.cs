@@ -19,7 +19,7 @@ public class JreupdTests
     {
         string app = AppFolder("jre7", "jreupdate", "jrebac");
 
-        var (exitCode, _) = Mono.Run(Path.Combine(app, "jreupd.exe"), Mono.TempDir());
+        var (exitCode, _) = Mono.Run(Path.Combine(app, "jreupd.exe"), Mono.TempDir(), []);
 
         Assert.Equal(0, exitCode);
         Assert.Equal(["jre7.txt"], Directory.GetFiles(Path.Combine(app, "jrebac")).Select(Path.GetFileName));
@@ -32,7 +32,7 @@ public class JreupdTests
     {
         string app = AppFolder("jre7", "jrebac");
 
-        Mono.Run(Path.Combine(app, "jreupd.exe"), app);
+        Mono.Run(Path.Combine(app, "jreupd.exe"), app, []);
 
         Assert.True(File.Exists(Path.Combine(app, "jre7", "jre7.txt")));
         Assert.True(File.Exists(Path.Combine(app, "jrebac", "jrebac.txt")));

@@ -21,16 +21,18 @@ static class Mono
         return Path.Combine(Root, project, "bin", configuration, "net48", name);
     }
 
-    public static (int ExitCode, string Output) Run(string exe, string workDir, string args = "", IDictionary<string, string>? env = null)
+    /// <summary>Runs the exe in workDir, which is also its HOME.</summary>
+    public static (int ExitCode, string Output) Run(string exe, string workDir, string[] args, params (string Key, string Value)[] env)
     {
-        var info = new ProcessStartInfo("mono", $"\"{exe}\" {args}")
+        var info = new ProcessStartInfo("mono", [exe, .. args])
         {
             WorkingDirectory = workDir,
             RedirectStandardOutput = true,
             RedirectStandardError = true,
         };
         info.Environment["MONO_IOMAP"] = "all";
-        foreach (var (key, value) in env ?? new Dictionary<string, string>()) info.Environment[key] = value;
+        info.Environment["HOME"] = workDir;
+        foreach (var (key, value) in env) info.Environment[key] = value;
         using var process = Process.Start(info)!;
         var error = process.StandardError.ReadToEndAsync();
         string output = process.StandardOutput.ReadToEnd() + error.Result;
