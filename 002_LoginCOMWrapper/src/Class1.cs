@@ -389,4 +389,13 @@ namespace LoginCOMWrapper
         bool GetPatientHeightWeight(int patient_id, out string height, out string weight, out string error);
     }
 
+    /// <summary>
+    /// The events that COM clients can sink. LCWrapper raises none.
+    /// </summary>
+    [Guid("8E0A63F5-2C1B-4D7E-9F36-5B0C7A41D2E8")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface LCWrapper_Events
+    {
+    }
+
 }
