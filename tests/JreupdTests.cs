@@ -4,7 +4,7 @@ public class JreupdTests
 {
     static string AppFolder(params string[] folders)
     {
-        string app = Mono.TempDir();
+        string app = Directory.CreateTempSubdirectory().FullName;
         File.Copy(Mono.Exe("001_jreupd/src", "jreupd.exe"), Path.Combine(app, "jreupd.exe"));
         foreach (string folder in folders)
         {
@@ -19,7 +19,7 @@ public class JreupdTests
     {
         string app = AppFolder("jre7", "jreupdate", "jrebac");
 
-        var (exitCode, _) = Mono.Run(Path.Combine(app, "jreupd.exe"), Mono.TempDir(), []);
+        var (exitCode, _) = Mono.Run(Path.Combine(app, "jreupd.exe"), Directory.CreateTempSubdirectory().FullName, []);
 
         Assert.Equal(0, exitCode);
         Assert.Equal(["jre7.txt"], Directory.GetFiles(Path.Combine(app, "jrebac")).Select(Path.GetFileName));

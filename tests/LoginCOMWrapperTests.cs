@@ -74,6 +74,18 @@ public class LoginCOMWrapperTests
     }
 
     [Fact]
+    public void DisconnectIsSafeBeforeAndAfterTheDatabaseCalls()
+    {
+        new LCWrapper().Disconnect();
+        var wrapper = SignedIn();
+        wrapper.FindPatient("smi", out _);
+        wrapper.Disconnect();
+
+        wrapper.FindPatient("smi", out string patients);
+        Assert.NotEqual("", patients);
+    }
+
+    [Fact]
     public void CurrentPatientAndConsultationComeFromTheGpApplication()
     {
         var wrapper = SignedIn();

@@ -39,11 +39,4 @@ static class Mono
         process.WaitForExit();
         return (process.ExitCode, output);
     }
-
-    public static string TempDir()
-    {
-        string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-        Directory.CreateDirectory(dir);
-        return dir;
-    }
 }

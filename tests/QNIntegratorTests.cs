@@ -9,7 +9,7 @@ public class QNIntegratorTests
     /// <summary>A folder, both working folder and HOME, with a 6-byte SCP record and a patient XML.</summary>
     static string Folder(string dateOfBirth = "05/11/1962")
     {
-        string dir = Mono.TempDir();
+        string dir = Directory.CreateTempSubdirectory().FullName;
         File.WriteAllBytes(Path.Combine(dir, "ecg.scp"), [0, 0, 6, 0, 0, 0]);
         File.WriteAllText(Path.Combine(dir, "patient.xml"),
             $"<Patient><id>1001</id><dateOfBirth>{dateOfBirth}</dateOfBirth><firstName>John  </firstName><lastName>Smith </lastName><gender>1</gender></Patient>");
