@@ -74,14 +74,17 @@ public class LoginCOMWrapperTests
     }
 
     [Fact]
-    public void DisconnectIsSafeBeforeAndAfterTheDatabaseCalls()
+    public void EachCallClosesTheConnectionBeforeIt()
     {
         new LCWrapper().Disconnect();
         var wrapper = SignedIn();
-        wrapper.FindPatient("smi", out _);
-        wrapper.Disconnect();
+        string patients = "";
 
-        wrapper.FindPatient("smi", out string patients);
+        // More calls than the server takes connections (100 by default).
+        for (int call = 0; call < 110; call++) wrapper.FindPatient("smi", out patients);
+        Assert.NotEqual("", patients);
+        wrapper.Disconnect();
+        wrapper.FindPatient("smi", out patients);
         Assert.NotEqual("", patients);
     }
 

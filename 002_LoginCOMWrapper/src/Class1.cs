@@ -330,8 +330,9 @@ namespace LoginCOMWrapper
                 builder["Password"] = password;
                 builder["Location"] = "1";
                 string connectionString = builder.ConnectionString;
-                // Each call replaces con with a new connection, so Disconnect closes only the most
-                // recent one.
+                // Each call replaces con with a new connection, closing the one before it, so at
+                // most one is open and Disconnect closes it.
+                Disconnect();
                 con = new OleDbConnection(connectionString);
                 if (con.State != ConnectionState.Open)
                 {
