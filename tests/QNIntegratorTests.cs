@@ -16,7 +16,7 @@ public class QNIntegratorTests
         return dir;
     }
 
-    static string Pdf(string dir, string name = "ecg.pdf") => File.ReadAllText(Path.Combine(dir, name), Encoding.Latin1);
+    static string Pdf(string dir) => File.ReadAllText(Path.Combine(dir, "ecg.pdf"), Encoding.Latin1);
 
     [Fact]
     public void ReportHoldsThePatientAndTheSavedOptionsAreReadLater()
