@@ -91,10 +91,12 @@ public class QNIntegratorTests
     }
 
     [Fact]
-    public void QuotedValueKeepsItsColon()
+    public void QuotedOrSpaceSeparatedValueKeepsItsColon()
     {
         string dir = Folder();
         Mono.Run(Exe, dir, ["-file=ecg.scp", "-output=\"ecg:1.pdf\""]);
         Assert.True(File.Exists(Path.Combine(dir, "ecg:1.pdf")));
+        Mono.Run(Exe, dir, ["-file", "ecg.scp", "-output", "ecg:2.pdf"]);
+        Assert.True(File.Exists(Path.Combine(dir, "ecg:2.pdf")));
     }
 }

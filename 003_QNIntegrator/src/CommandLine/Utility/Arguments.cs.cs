@@ -15,7 +15,7 @@ namespace CommandLine.Utility
             Parameters = new StringDictionary();
             // Splits at a leading -, -- or / and at any = or :. With a limit of three parts,
             // "-output=C:\r.pdf" gives "", "output" and "C:\r.pdf", so the drive colon stays in
-            // the value.
+            // the value; "C:\r.pdf" alone is kept whole below.
             Regex Spliter = new Regex(@"^-{1,2}|^/|=|:",
                 RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
@@ -30,6 +30,8 @@ namespace CommandLine.Utility
                 // Look for new parameters (-,/ or --) and a
                 // possible enclosed value (=,:)
                 string[] Parts = Spliter.Split(Txt, 3);
+                // Text that does not start with -, -- or / is a value, even with a drive colon in it.
+                if (Parts[0].Length > 0) Parts = new string[] { Txt };
                 Console.WriteLine("Length: " + Parts.Length);
                 // One part is a value for the pending parameter, two are a parameter alone, three
                 // are a parameter with its value.
