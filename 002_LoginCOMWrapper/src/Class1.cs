@@ -164,10 +164,10 @@ namespace LoginCOMWrapper
                     }
 
                     // This returns true even when no row matched, and every output then stays "?".
-                    // A failure in the query returns false with an empty error.
+                    // A failure in the query returns false with its message as the error.
                     return true;
                 }
-                catch (Exception) { return false; }
+                catch (Exception ex) { error = ex.Message; return false; }
             }
             error = "Couldn't connect to the DB!";
             return false;
