@@ -49,7 +49,7 @@ namespace LoginCOMWrapper
             int patient_id = 0;
             // The answer comes back through the ref argument. It stays 0 when nothing fills it, so
             // callers treat 0 as "no current patient".
-            int result = v_login.SendMessageToApp(1, message_id, 0, 0, ref patient_id, VISIONLOGINCOMLib.VisionAppOrder.VisionAppOrderTopDown);
+            v_login.SendMessageToApp(1, message_id, 0, 0, ref patient_id, VISIONLOGINCOMLib.VisionAppOrder.VisionAppOrderTopDown);
 
             return patient_id;
         }
